@@ -343,7 +343,7 @@ namespace Quarovan.WTIStability.IO
                 };
                 // Tangent levels are appended in document order to the list of the new
                 // SlipPlaneUpliftVan.
-                result.SlipPlaneUpliftVan.SlipPlaneTangentLine.BoundaryHeights.Add(tangentLine);
+                result.SlipPlaneUpliftVan.SlipCircleTangentLine.BoundaryHeights.Add(tangentLine);
             }
         }
         

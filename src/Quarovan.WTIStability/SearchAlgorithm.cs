@@ -1,0 +1,12 @@
+namespace Quarovan.WTIStability
+{
+    /// <summary>
+    /// How the critical slip plane is searched for.
+    /// </summary>
+    public enum SearchAlgorithm
+    {
+        Grid,
+        Genetic,
+        LevenbergMarquardt
+    }
+}
