@@ -891,7 +891,7 @@ namespace Quarovan.WTIStability.IO
             result.Location = new StabilityLocation();
             result.LocationDaily = new StabilityLocation();
             result.Waternet = new Waternet();
-            result.WaternetDaily = new Waternet();
+            result.WaternetDaily = new Waternet {Name = "WaternetDaily"};
             result.SlipPlaneUpliftVan = new SlipPlaneUpliftVan();
             result.TrafficLoad = new List<UniformLoad>();
             result.DegreeOfConsolidationMatrix = new DegreeofConsolidationMatrix();
