@@ -61,6 +61,41 @@ namespace Quarovan.WTIStability.IO.Tests
         }
 
         [Fact]
+        public void Serialize_SlipPlane_CopiesItsCalculationPointsIntoItsOwnPoints()
+        {
+            var model = TestModels.FullModel();
+            var slipPlane = model.SlipPlanes[0];
+            var first = slipPlane.Points[0];
+            slipPlane.SyncCalcPoints();
+            slipPlane.CalcPoints[0].Z = -0.5;
+
+            var upper = XElement.Parse(WTISerializer.Serialize(model)).Element("SpencerSlipPlanes").Element("UpperSlipPlane");
+
+            Assert.Equal("-0.5", (string)upper.Elements("Point").First().Attribute("Z"));
+            Assert.Same(first, slipPlane.Points[0]);
+            Assert.Equal(-0.5, first.Z);
+        }
+
+        [Fact]
+        public void Serialize_Geometry_WritesEachLoopOfItsSurfacesOnceAfterTheLoopsItHad()
+        {
+            var model = new StabilityModel();
+            var outer = new GeometryLoop();
+            var inner = new GeometryLoop();
+            model.SoilProfile.Geometry.Loops.Add(inner);
+            var surface = new GeometrySurface { OuterLoop = outer };
+            surface.InnerLoops.Add(inner);
+            model.SoilProfile.Geometry.Surfaces.Add(surface);
+
+            var geometry = XElement.Parse(WTISerializer.Serialize(model)).Element("SoilProfile").Element("Geometry");
+
+            Assert.Equal(new[] { "1", "2" }, geometry.Element("Loops").Elements("Loop").Select(l => (string)l.Attribute("Key")));
+            var surfaceElement = geometry.Element("Surfaces").Element("Surface");
+            Assert.Equal("2", (string)surfaceElement.Attribute("OuterLoop"));
+            Assert.Equal("1", (string)surfaceElement.Element("InnerLoops").Element("InnerLoop").Attribute("Loop"));
+        }
+
+        [Fact]
         public void SerializeResult_WritesCurveGridLoadsAndMessages()
         {
             var root = XElement.Parse(WTISerializer.SerializeResult(TestModels.FullResult()));
