@@ -47,8 +47,8 @@ namespace Quarovan.WTIStability.IO
             var stabilityModel = new StabilityModel();
             // One key dictionary is shared by every section of the model so that cross references
             // resolve. Sections must be read in this order: soils before layers, geometry before
-            // layers and surface line, and the consolidation load before consolidation values. A
-            // key must point to an object that has already been read.
+            // layers and surface line, and the uniform loads and consolidation load before
+            // consolidation values. A key must point to an object that has already been read.
             ReadStabilityModel(GetElement(doc, rootElementName), stabilityModel, new Dictionary<int, object>());
             return stabilityModel;
         }
@@ -221,7 +221,7 @@ namespace Quarovan.WTIStability.IO
             model.LocationDaily = locationDaily;
             
             ReadPreconsolidationStresses(GetElement(element, "PreconsolidationStresses"), model, keys);
-            ReadUniformLoads(GetElement(element, "UniformLoads"), model.UniformLoads);
+            ReadUniformLoads(GetElement(element, "UniformLoads"), model.UniformLoads, keys);
             ReadConsolidationValues(GetElement(element, "ConsolidationValues"), model, keys);
 
             ReadMultiplicationFactorsCPhiForUplift(GetElement(element, "MultiplicationFactorsCPhiForUplift"), model.MultiplicationFactorsCPhiForUpliftList);
@@ -554,7 +554,7 @@ namespace Quarovan.WTIStability.IO
             }
         }
 
-        private static void ReadUniformLoads(XmlElement element, IList<UniformLoad> list)
+        private static void ReadUniformLoads(XmlElement element, IList<UniformLoad> list, IDictionary<int, object> keys)
         {
             list.Clear();
 
@@ -568,6 +568,9 @@ namespace Quarovan.WTIStability.IO
                     XEnd = Double.Parse(xmlUniformLoad.GetAttribute("XEnd"), System.Globalization.CultureInfo.InvariantCulture),
                     XStart = Double.Parse(xmlUniformLoad.GetAttribute("XStart"), System.Globalization.CultureInfo.InvariantCulture),
                 };
+                // Registered under its key so that the consolidation values read after it can
+                // refer to it.
+                keys[Int32.Parse(xmlUniformLoad.GetAttribute("Key"), System.Globalization.CultureInfo.InvariantCulture)] = uniformLoad;
 
                 list.Add(uniformLoad);
             }
@@ -919,8 +922,9 @@ namespace Quarovan.WTIStability.IO
             result.WaternetDaily = waternetDaily;
 
             ReadUsedUpliftVanCalculationGrid(GetElement(element, "UpliftVanCalculationGrid"), result);
-            ReadUniformLoads(GetElement(element, "TrafficLoad"), result.TrafficLoad);
-            // With a new dictionary, the only registered key is the ConsolidationLoad key. Every
+            ReadUniformLoads(GetElement(element, "TrafficLoad"), result.TrafficLoad, new Dictionary<int, object>());
+            // The traffic loads are keyed in a dictionary of their own. With a new dictionary for
+            // the consolidation values, the only registered key is the ConsolidationLoad key. Every
             // Consolidator and Consolidated value must therefore refer to it, or the lookup throws
             // KeyNotFoundException.
             ReadTrafficLoadConsolidationValues(GetElement(element, "ConsolidationValues"), result.DegreeOfConsolidationMatrix, new Dictionary<int, object>());

@@ -44,6 +44,7 @@ namespace Quarovan.WTIStability.IO.Tests
             model.SoilProfile.PreconsolidationStresses.Add(new PreConsolidationStress { X = 5, Z = 1, StressValue = 40 });
             model.UniformLoads.Add(new UniformLoad { Magnitude = 13, DistributionAngle = 30, LoadType = UniformLoad.LoadTypeEnum.Temporary, XStart = 6, XEnd = 8 });
             model.XmlConsolidationValues.Add(new ConsolidationValue { Consolidator = model.ConsolidationLoad, Consolidated = layer, Value = 0.7 });
+            model.XmlConsolidationValues.Add(new ConsolidationValue { Consolidator = model.UniformLoads[0], Consolidated = layer, Value = 0.5 });
             model.MultiplicationFactorsCPhiForUpliftList.Add(new MultiplicationFactorOnCPhiForUplift { UpliftFactor = 1.2, MultiplicationFactor = 0.9 });
 
             model.GeotechnicsData.CurrentWaternet = NewWaternet("Waternet", 4.5);

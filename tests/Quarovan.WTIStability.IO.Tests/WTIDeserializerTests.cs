@@ -39,7 +39,8 @@ namespace Quarovan.WTIStability.IO.Tests
             Assert.Equal(4.5, model.Location.WaterLevelRiver);
             Assert.Equal(2.5, model.LocationDaily.WaterLevelRiver);
             Assert.Equal(WaternetCreationMode.Manual, model.LocationDaily.WaternetCreationMode);
-            Assert.Same(layer, model.XmlConsolidationValues.Single().Consolidated);
+            Assert.Equal(new object[] { layer, layer }, model.XmlConsolidationValues.Select(v => v.Consolidated));
+            Assert.Same(model.UniformLoads.Single(), model.XmlConsolidationValues[1].Consolidator);
             var waternet = model.GeotechnicsData.CurrentWaternet;
             Assert.Equal(4.5, waternet.PhreaticLine.Points[0].Z);
             Assert.Same(waternet.HeadLineList.Single(), waternet.WaternetLineList.Single().HeadLine);
