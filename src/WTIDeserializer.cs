@@ -145,7 +145,7 @@ namespace Quarovan.WTIStability.IO
 
         private static XmlSchema GetSchema(string path, bool validate)
         {
-            var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(path);
+            using var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(path);
             // Returns null when the assembly has no resource with this name. Names combine the
             // default namespace and the file name, so renaming either breaks the lookup.
             return stream == null ? null : XmlSchema.Read(stream, validate ? ValidationEventHandler : null);

@@ -580,9 +580,8 @@ namespace Quarovan.WTIStability.IO
             XmlElement fileVersionElement = doc.CreateElement(name);
             // FileVersion lets readers tell which layout of this XML they are reading.
             fileVersionElement.SetAttribute("FileVersion", (fileVersion).ToString(CultureInfo.InvariantCulture));
-            // ImageRuntimeVersion gives the version of the common language runtime the assembly
-            // was built against, not the assembly's own version.
-            fileVersionElement.SetAttribute("ProgramVersion", Assembly.GetAssembly(typeof(WTISerializer)).ImageRuntimeVersion);
+            // ProgramVersion is the version of the assembly that wrote the file.
+            fileVersionElement.SetAttribute("ProgramVersion", Assembly.GetAssembly(typeof(WTISerializer)).GetName().Version.ToString());
             parent.AppendChild(fileVersionElement);
         }
 
