@@ -100,8 +100,7 @@ namespace Quarovan.WTIStability.IO
             {
                 var validationMessageElement = doc.CreateElement("Validation");
                 validationMessageElement.SetAttribute("Severity", result.MessageType.ToString());
-                string message = result.Text;
-                validationMessageElement.SetAttribute("Message", message);
+                validationMessageElement.SetAttribute("Message", result.Text);
                 validationsElement.AppendChild(validationMessageElement);
             }
             usedWaternetElement.AppendChild(validationsElement);
@@ -239,9 +238,8 @@ namespace Quarovan.WTIStability.IO
         private static void WriteUsedUpliftVanCalculationGrid(XmlDocument doc, XmlElement parent, StabilityAssessmentCalculationResult result, string name)
         {
             var upliftVanElement = doc.CreateElement(name);
-            bool isGridAuto = result.IsGridAuto;
             SlipPlaneUpliftVan upliftVan = result.SlipPlaneUpliftVan;
-            upliftVanElement.SetAttribute("AutomaticallyCalculated", isGridAuto.ToString(CultureInfo.InvariantCulture).ToLower());
+            upliftVanElement.SetAttribute("AutomaticallyCalculated", result.IsGridAuto.ToString(CultureInfo.InvariantCulture).ToLower());
             WriteCalculationGrid(doc, upliftVanElement, upliftVan.SlipPlaneLeftGrid, "LeftGrid");
             WriteCalculationGrid(doc, upliftVanElement, upliftVan.SlipPlaneRightGrid, "RightGrid");
             var tangentLinesElement = doc.CreateElement("TangentLines");
@@ -579,7 +577,7 @@ namespace Quarovan.WTIStability.IO
         {
             XmlElement fileVersionElement = doc.CreateElement(name);
             // FileVersion lets readers tell which layout of this XML they are reading.
-            fileVersionElement.SetAttribute("FileVersion", (fileVersion).ToString(CultureInfo.InvariantCulture));
+            fileVersionElement.SetAttribute("FileVersion", fileVersion.ToString(CultureInfo.InvariantCulture));
             // ProgramVersion is the version of the assembly that wrote the file.
             fileVersionElement.SetAttribute("ProgramVersion", Assembly.GetAssembly(typeof(WTISerializer)).GetName().Version.ToString());
             parent.AppendChild(fileVersionElement);
@@ -651,7 +649,7 @@ namespace Quarovan.WTIStability.IO
             surfaceElement.SetAttribute("Surface", keys[surface.GeometrySurface].ToString(CultureInfo.InvariantCulture));
             surfaceElement.SetAttribute("IsAquifer", surface.IsAquifer.ToString().ToLower());
             surfaceElement.SetAttribute("WaterpressureInterpolationModel", surface.WaterpressureInterpolationModel.ToString());
-            surfaceElement.SetAttribute("Key", keys[surface].ToString(CultureInfo.InvariantCulture).ToLower());
+            surfaceElement.SetAttribute("Key", keys[surface].ToString(CultureInfo.InvariantCulture));
             parent.AppendChild(surfaceElement);
         }
 
@@ -910,28 +908,27 @@ namespace Quarovan.WTIStability.IO
             var dualCircle = result.Curve as SlidingDualCircle;
             if (dualCircle != null)
             {
-                var d = dualCircle;
-                slidingCurveElement.SetAttribute("ActiveCircleCenterX", d.ActiveCircleCenterX.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("ActiveCircleCenterX", dualCircle.ActiveCircleCenterX.ToString(CultureInfo.InvariantCulture));
                 // The Z attributes take the Y properties of the curve. Readers match on the
                 // attribute names, including the spelling "Horizontale", so the names must stay as
                 // they are.
-                slidingCurveElement.SetAttribute("ActiveCircleCenterZ", d.ActiveCircleCenterY.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("ActiveCircleCenterZ", dualCircle.ActiveCircleCenterY.ToString(CultureInfo.InvariantCulture));
 
-                slidingCurveElement.SetAttribute("ActiveCircleRadius", d.ActiveRadius.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("PassiveCircleCenterX", d.PassiveCircleCenterX.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("PassiveCircleCenterZ", d.PassiveCircleCenterY.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("PassiveCircleRadius", d.PassiveRadius.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("NonIteratedHorizontaleForce", d.HorizontalForce0.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("NonIteratedActiveForce", d.ActiveForce0.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("NonIteratedPassiveForce", d.PassiveForce0.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("IteratedHorizontaleForce", d.HorizontalForce.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("IteratedActiveForce", d.ActiveForce.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("IteratedPassiveForce", d.PassiveForce.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("DrivingMomentActive", d.DrivingMomentActive.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("DrivingMomentPassive", d.DrivingMomentPassive.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("ResistingMomentActive", d.ResistingMomentActive.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("ResistingMomentPassive", d.ResistingMomentPassive.ToString(CultureInfo.InvariantCulture));
-                slidingCurveElement.SetAttribute("LeftCircleIsActive", d.LeftCircleIsActive.ToString(CultureInfo.InvariantCulture).ToLower());
+                slidingCurveElement.SetAttribute("ActiveCircleRadius", dualCircle.ActiveRadius.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("PassiveCircleCenterX", dualCircle.PassiveCircleCenterX.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("PassiveCircleCenterZ", dualCircle.PassiveCircleCenterY.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("PassiveCircleRadius", dualCircle.PassiveRadius.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("NonIteratedHorizontaleForce", dualCircle.HorizontalForce0.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("NonIteratedActiveForce", dualCircle.ActiveForce0.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("NonIteratedPassiveForce", dualCircle.PassiveForce0.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("IteratedHorizontaleForce", dualCircle.HorizontalForce.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("IteratedActiveForce", dualCircle.ActiveForce.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("IteratedPassiveForce", dualCircle.PassiveForce.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("DrivingMomentActive", dualCircle.DrivingMomentActive.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("DrivingMomentPassive", dualCircle.DrivingMomentPassive.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("ResistingMomentActive", dualCircle.ResistingMomentActive.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("ResistingMomentPassive", dualCircle.ResistingMomentPassive.ToString(CultureInfo.InvariantCulture));
+                slidingCurveElement.SetAttribute("LeftCircleIsActive", dualCircle.LeftCircleIsActive.ToString(CultureInfo.InvariantCulture).ToLower());
             }
 
             parent.AppendChild(slidingCurveElement);
@@ -959,8 +956,7 @@ namespace Quarovan.WTIStability.IO
             {
                 var validationMessageElement = doc.CreateElement("Validation");
                 validationMessageElement.SetAttribute("Severity", result.MessageType.ToString());
-                string message = result.Text;
-                validationMessageElement.SetAttribute("Message", message);
+                validationMessageElement.SetAttribute("Message", result.Text);
                 validationMessagesElement.AppendChild(validationMessageElement);
             }
             validationElement.AppendChild(validationMessagesElement);
