@@ -306,20 +306,20 @@ namespace Quarovan.WTIStability.IO
 
         private static void ReadUpliftVanCalculationGrid(XmlElement element, StabilityModel model)
         {
-            var svp = model.SlipPlaneUpliftVan;
-            ReadCalculationGrid(GetElement(element, "LeftGrid"), svp.SlipPlaneLeftGrid);
-            ReadCalculationGrid(GetElement(element, "RightGrid"), svp.SlipPlaneRightGrid);
+            var upliftVan = model.SlipPlaneUpliftVan;
+            ReadCalculationGrid(GetElement(element, "LeftGrid"), upliftVan.SlipPlaneLeftGrid);
+            ReadCalculationGrid(GetElement(element, "RightGrid"), upliftVan.SlipPlaneRightGrid);
 
-            var planeElement = GetElement(element, "TangentLines");
+            var tangentLinesElement = GetElement(element, "TangentLines");
 
-            svp.SlipCircleTangentLine.TangentLineZTop = Double.Parse(planeElement.GetAttribute("TangentLineZTop"), System.Globalization.CultureInfo.InvariantCulture);
-            svp.SlipCircleTangentLine.TangentLineZBottom = Double.Parse(planeElement.GetAttribute("TangentLineZBottom"), System.Globalization.CultureInfo.InvariantCulture);
-            svp.SlipCircleTangentLine.TangentLineNumber = Int32.Parse(planeElement.GetAttribute("TangentLineNumber"), System.Globalization.CultureInfo.InvariantCulture);
-            svp.SlipCircleTangentLine.AutomaticAtBoundaries = Boolean.Parse(planeElement.GetAttribute("AutomaticAtBoundaries"));
-            svp.SlipCircleTangentLine.StabilityModel = model;
+            upliftVan.SlipCircleTangentLine.TangentLineZTop = Double.Parse(tangentLinesElement.GetAttribute("TangentLineZTop"), System.Globalization.CultureInfo.InvariantCulture);
+            upliftVan.SlipCircleTangentLine.TangentLineZBottom = Double.Parse(tangentLinesElement.GetAttribute("TangentLineZBottom"), System.Globalization.CultureInfo.InvariantCulture);
+            upliftVan.SlipCircleTangentLine.TangentLineNumber = Int32.Parse(tangentLinesElement.GetAttribute("TangentLineNumber"), System.Globalization.CultureInfo.InvariantCulture);
+            upliftVan.SlipCircleTangentLine.AutomaticAtBoundaries = Boolean.Parse(tangentLinesElement.GetAttribute("AutomaticAtBoundaries"));
+            upliftVan.SlipCircleTangentLine.StabilityModel = model;
             // Kept last so that it runs with all four tangent values and the model link already
             // set.
-            svp.SlipCircleTangentLine.UpdateBoundaries();
+            upliftVan.SlipCircleTangentLine.UpdateBoundaries();
 
             // SlipCircle.Auto comes from the Auto attribute of the UpliftVanCalculationGrid
             // element.
@@ -359,21 +359,21 @@ namespace Quarovan.WTIStability.IO
 
         private static void ReadSpencerSlipPlanes(XmlElement element, StabilityModel model, IDictionary<int, object> keys)
         {
-            var svd = model.SlipPlanes;
+            var slipPlanes = model.SlipPlanes;
             // Existing planes are discarded, so the file fully defines both planes.
-            svd.Clear();
+            slipPlanes.Clear();
             var upperElement = GetElement(element, "UpperSlipPlane");
 
             foreach (var pointElement in GetElements(upperElement, "Point"))
             {
                 // The upper plane is created on the first upper point, so an empty UpperSlipPlane
                 // leaves the list empty.
-                if (svd.Count < 1)
+                if (slipPlanes.Count < 1)
                 {
-                    svd.Add(new SlipPlane());
+                    slipPlanes.Add(new SlipPlane());
                 }
-                (svd[0]).Points.Add(ReadPoint(pointElement, keys, svd[0]));
-                (svd[0]).SyncCalcPoints();
+                slipPlanes[0].Points.Add(ReadPoint(pointElement, keys, slipPlanes[0]));
+                slipPlanes[0].SyncCalcPoints();
             }
 
             var lowerElement = GetElement(element, "LowerSlipPlane");
@@ -382,12 +382,12 @@ namespace Quarovan.WTIStability.IO
             // holds at least one point.
             foreach (var pointElement in GetElements(lowerElement, "Point"))
             {
-                if (svd.Count < 2)
+                if (slipPlanes.Count < 2)
                 {
-                    svd.Add(new SlipPlane());
+                    slipPlanes.Add(new SlipPlane());
                 }
-                (svd[1]).Points.Add(ReadPoint(pointElement, keys, svd[1]));
-                (svd[1]).SyncCalcPoints();
+                slipPlanes[1].Points.Add(ReadPoint(pointElement, keys, slipPlanes[1]));
+                slipPlanes[1].SyncCalcPoints();
             }
             
             // Read after the planes, from attributes of the SpencerSlipPlanes element itself.
@@ -476,12 +476,12 @@ namespace Quarovan.WTIStability.IO
             list.Clear();
 
             // Child elements have the same name as their container.
-            foreach (var calcPointElement in GetElements(element, "MultiplicationFactorsCPhiForUplift"))
+            foreach (var factorElement in GetElements(element, "MultiplicationFactorsCPhiForUplift"))
             {
                 var multFactor = new MultiplicationFactorOnCPhiForUplift
                 {
-                    UpliftFactor = Double.Parse(calcPointElement.GetAttribute("UpliftFactor"), System.Globalization.CultureInfo.InvariantCulture),
-                    MultiplicationFactor = Double.Parse(calcPointElement.GetAttribute("MultiplicationFactor"), System.Globalization.CultureInfo.InvariantCulture)
+                    UpliftFactor = Double.Parse(factorElement.GetAttribute("UpliftFactor"), System.Globalization.CultureInfo.InvariantCulture),
+                    MultiplicationFactor = Double.Parse(factorElement.GetAttribute("MultiplicationFactor"), System.Globalization.CultureInfo.InvariantCulture)
                 };
 
                 list.Add(multFactor);
@@ -810,8 +810,7 @@ namespace Quarovan.WTIStability.IO
                     var sharedPoint = (Point2D)keys[key];
 
                     // Return a new GeometryPoint with the owner set.
-                    GeometryPoint sharedGeomPoint;
-                    return sharedGeomPoint = new GeometryPoint(sharedPoint.X, sharedPoint.Z)
+                    return new GeometryPoint(sharedPoint.X, sharedPoint.Z)
                         {
                             Owner = owner
                         };
@@ -873,7 +872,7 @@ namespace Quarovan.WTIStability.IO
             {
                 result.Add(new ValidationResult
                 {
-                    MessageType = (ValidationResultType)(Enum.Parse(typeof(ValidationResultType), xmlValidationResult.GetAttribute("Severity"))),
+                    MessageType = (ValidationResultType)Enum.Parse(typeof(ValidationResultType), xmlValidationResult.GetAttribute("Severity")),
                     Text = xmlValidationResult.GetAttribute("Message")
                 }
                 );
@@ -933,24 +932,24 @@ namespace Quarovan.WTIStability.IO
             ReadMessages(GetElement(element, "Messages"), result.Messages);
         }
 
-        private static SlidingCurve ReadSlidingCurve(bool calculationSucceded, XmlElement element)
+        private static SlidingCurve ReadSlidingCurve(bool calculationSucceeded, XmlElement element)
         {
             var result = new SlidingCurve();
-            string Type = element.GetAttribute("CurveType");
+            string curveType = element.GetAttribute("CurveType");
 
             // An unknown or missing CurveType leaves the base SlidingCurve. Circle and Plane get
             // no extra attributes here; only slices are read for them.
-            switch (Type)
+            switch (curveType)
             {
                 case "Circle":
-                    result = (new SlidingCircle());
+                    result = new SlidingCircle();
 
                     break;
                 case "DualCircle":
-                    result = (new SlidingDualCircle());
+                    result = new SlidingDualCircle();
                     break;
                 case "Plane":
-                    result = (new SlidingPlane());
+                    result = new SlidingPlane();
                     break;
                 default:
                     break;
@@ -958,7 +957,7 @@ namespace Quarovan.WTIStability.IO
 
             if (result is SlidingDualCircle)
             {
-                if (calculationSucceded)
+                if (calculationSucceeded)
                 {
                     var sliding = (SlidingDualCircle)result;
 
